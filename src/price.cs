@@ -1,0 +1,249 @@
+namespace calnorex
+{
+    using calnorex.zenvedex;
+    using calnorex.tse;
+    using System;
+    using System.Data;
+    using System.Diagnostics;
+    using System.Globalization;
+    using System.IO;
+    using System.Text;
+    using System.Windows.Forms;
+
+    public partial class price : Form
+    {
+        private int mywith = 0;
+        private int myheight = 0;
+
+        public price()
+        {
+            this.InitializeComponent();
+        }
+
+        private string milad(string str1, string str2)
+        {
+            string str = "";
+            string str3 = "";
+            // str1 is expected as yyyyMMdd. It is rearranged to MM/dd/yyyy, so the
+            // Convert.ToDateTime parse below depends on the current culture's date order.
+            str = str1[4] + str1[5].ToString() + "/" + str1[6] + str1[7].ToString() + "/" + str1[0] + str1[1].ToString() + str1[2].ToString() + str1[3].ToString();
+            if (str2.Length == 6)
+            {
+                str3 = " " + str2[0] + str2[1].ToString() + ":" + str2[2] + str2[3].ToString() + ":" + str2[4] + str2[5].ToString();
+            }
+            else
+            {
+                // A five-digit time has lost its leading zero, so 93015 becomes 9:30:15.
+                if (str2.Length == 5)
+                {
+                    str3 = " " + str2[0] + ":" + str2[1] + str2[2].ToString() + ":" + str2[3] + str2[4].ToString();
+                }
+                else
+                {
+                    str3 = " 00:00:00";
+                }
+            }
+            str = str + str3;
+            DateTime date = Convert.ToDateTime(str);
+            PersianCalendar calendar = new PersianCalendar();
+            int year = calendar.GetYear(date);
+            int month = calendar.GetMonth(date);
+            int day = calendar.GetDayOfMonth(date);
+            // Returns the Persian calendar date followed by the time part, which still carries its
+            // leading space.
+            return (year + "/" + month + "/" + day + "  " + str3);
+        }
+
+        private bool killprocess(string name)
+        {
+            // Returns true as soon as any process with this name exists; if there is none, the
+            // application is told to exit.
+            foreach (Process process in Process.GetProcessesByName(name))
+            {
+                return true;
+            }
+            Application.Exit();
+            return false;
+        }
+
+        private void price_Load(object sender, EventArgs e)
+        {
+            this.Hide();
+            this.getdata();
+            this.timer1.Start();
+        }
+
+        private string readfile(string filename)
+        {
+            try
+            {
+                // Any read failure, such as a missing file, yields "0" instead of throwing, so the
+                // lookup that follows still runs with that value.
+                StreamReader reader = new StreamReader(filename, Encoding.Default);
+                string str = reader.ReadToEnd();
+                reader.Close();
+                return str;
+            }
+            catch (Exception)
+            {
+                return "0";
+            }
+        }
+
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            this.getdata();
+        }
+
+        private void Writelog(string msg, string filename)
+        {
+            try
+            {
+                // FileMode.Create truncates the file, so the seek to the end lands at position 0
+                // and each call replaces the previous contents rather than appending.
+                FileStream stream = new FileStream(filename + ".txt", FileMode.Create, FileAccess.Write);
+                StreamWriter writer = new StreamWriter(stream, Encoding.UTF8);
+                writer.BaseStream.Seek(0L, SeekOrigin.End);
+                writer.WriteLine(msg);
+                writer.Flush();
+                writer.Close();
+            }
+            catch
+            {
+            }
+        }
+
+        private string sqltext(string value)
+        {
+            // Doubles single quotes so the value can sit inside a quoted SQL literal; null becomes
+            // an empty string.
+            return (value ?? "").Replace("'", "''");
+        }
+
+        private void getdata()
+        {
+            string researchcode = "";
+            DAL dal = new DAL();
+            DataSet set = new DataSet();
+            DataSet set2 = new DataSet();
+            string str3 = "0";
+            string str4 = "0";
+            string str5 = "0";
+            string str6 = "0";
+            string str7 = "0";
+            string str8 = "0";
+            string str9 = "0";
+            string str10 = "0";
+            string str11 = "0";
+            string str12 = "0";
+            string str13 = "0";
+            string str14 = "0";
+            string str15 = "0";
+            // The timer is stopped for the whole fetch so a slow database or web service call
+            // cannot let ticks pile up; it is restarted at the end whatever fails, since every
+            // step swallows its own exceptions.
+            this.timer1.Stop();
+            string str16 = "";
+            string str17 = "";
+            try
+            {
+                this.Text = "";
+                // This timestamp is read but never used further on.
+                DateTime lastWriteTime = File.GetLastWriteTime(".\\\\soft\\\\watchlist.txt");
+                str16 = this.readfile(".\\soft\\watchlist.txt");
+                researchcode = dal.querycode(str16, "DB_PASSWORD_PLACEHOLDER");
+                set = dal.Queryuser("select top 1 LVal18AFC,PClosing,QTotTran5J,PriceYesterday,PDrCotVal,[DEven],QTotTran5J,HEven,PriceMin,PriceMax from tradelastday where Inscode='" + this.sqltext(researchcode) + "' order by [Inscode] desc", "DB_PASSWORD_PLACEHOLDER");
+                str3 = set.Tables[0].Rows[0]["PClosing"].ToString();
+                // Rounds the closing price to a whole number; a non-numeric value throws here and
+                // skips the rest of this block.
+                str3 = Math.Round(Convert.ToDouble(str3)).ToString();
+                str4 = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
+                str5 = set.Tables[0].Rows[0]["PriceYesterday"].ToString();
+                str6 = set.Tables[0].Rows[0]["PDrCotVal"].ToString();
+                // DEven is the trade date and HEven the trade time, combined by milad into a
+                // Persian date.
+                str7 = this.milad(set.Tables[0].Rows[0]["DEven"].ToString(), set.Tables[0].Rows[0]["Heven"].ToString());
+                str8 = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
+                str14 = set.Tables[0].Rows[0]["PriceMin"].ToString();
+                str15 = set.Tables[0].Rows[0]["PriceMax"].ToString();
+                set.Clear();
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                set = dal.Queryuser("select top 1 buy_counti,buy_countn,buy_i_volume,buy_n_volume,sell_counti,sell_countn,sell_i_volume,sell_n_volume from buysellnamad where inscode='" + this.sqltext(researchcode) + "' ", "DB_PASSWORD_PLACEHOLDER");
+                str10 = set.Tables[0].Rows[0]["buy_n_volume"].ToString();
+                str12 = set.Tables[0].Rows[0]["sell_n_volume"].ToString();
+                str11 = set.Tables[0].Rows[0]["buy_i_volume"].ToString();
+                str13 = set.Tables[0].Rows[0]["sell_i_volume"].ToString();
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                set.Clear();
+                try
+                {
+                    set = dal.Queryuser("select  BaseVol,PSaiSMinOkValMdv,PSaiSMaxOkValMdv,lval30 from infonamad where inscode='" + this.sqltext(researchcode) + "' ", "DB_PASSWORD_PLACEHOLDER");
+                    str9 = set.Tables[0].Rows[0]["BaseVol"].ToString();
+                }
+                catch (Exception)
+                {
+                }
+                set.Clear();
+                // Yesterday's price becomes the base for both percentages below. It is only copied
+                // here, so it stays empty if this block throws first.
+                str17 = str5;
+            }
+            catch (Exception)
+            {
+            }
+            double num = 0.0;
+            double num2 = 0.0;
+            try
+            {
+                num2 = ((Convert.ToDouble(str6) / Convert.ToDouble(str17)) - 1.0) * 100.0;
+                num2 = Math.Round(num2, 2);
+                num = ((Convert.ToDouble(str3) / Convert.ToDouble(str17)) - 1.0) * 100.0;
+                num = Math.Round(num, 2);
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                set.Clear();
+                TsePublicV2 v = new TsePublicV2();
+                // The instrument code must parse as a 64-bit integer; an empty or non-numeric code
+                // throws, and then neither file is written this tick.
+                DataSet set3 = v.BestLimitOneIns("TSE_USERNAME_PLACEHOLDER", "TSE_PASSWORD_PLACEHOLDER", Convert.ToInt64(researchcode));
+                string str19 = "";
+                for (int i = 0; i < set3.Tables[0].Rows.Count; i++)
+                {
+                    // Each row adds six fields, buyer count, volume and price then seller count,
+                    // volume and price, each ending with a comma.
+                    str19 = str19 + set3.Tables[0].Rows[i]["ZOrdMeDem"].ToString() + ",";
+                    str19 = str19 + set3.Tables[0].Rows[i]["QTitMeDem"].ToString() + ",";
+                    str19 = str19 + set3.Tables[0].Rows[i]["PMeDem"].ToString() + ",";
+                    str19 = str19 + set3.Tables[0].Rows[i]["ZOrdMeOf"].ToString() + ",";
+                    str19 = str19 + set3.Tables[0].Rows[i]["QTitMeOf"].ToString() + ",";
+                    str19 = str19 + set3.Tables[0].Rows[i]["PMeOf"].ToString() + ",";
+                }
+                this.Writelog(str19, "saf");
+                set3.Clear();
+                // One comma-separated line, rewritten in full each tick: watched code, closing
+                // price, volume, yesterday's price, last price, date, volume again, the buyer and
+                // seller volumes, base volume, min, max, then the two percentages. Fields that
+                // failed to load stay "0" or empty.
+                this.Writelog(((((((((((((((str16 + "," + str3 + ",") + str4 + ",") + str17 + ",") + str6 + ",") + str7 + ",") + str8 + ",") + str10 + ",") + str12 + ",") + str11 + ",") + str13 + ",") + str9 + ",") + str14 + ",") + str15 + ",") + num2.ToString() + ",") + num.ToString(), "info");
+            }
+            catch (Exception)
+            {
+            }
+            this.timer1.Start();
+        }
+    }
+}
