@@ -5,7 +5,8 @@ import http.server, os, sqlite3, xml.etree.ElementTree as ET
 from xml.sax.saxutils import escape
 
 COLUMNS = ['number', 'ZOrdMeDem', 'QTitMeDem', 'PMeDem', 'ZOrdMeOf', 'QTitMeOf', 'PMeOf']
-SQL = open(os.path.join(os.path.dirname(os.path.abspath(__file__)), 'tse.sql'), encoding='utf-8').read()
+db = sqlite3.connect(':memory:')
+db.executescript(open(os.path.join(os.path.dirname(os.path.abspath(__file__)), 'tse.sql'), encoding='utf-8').read())
 
 
 def dataset(rows):
@@ -25,8 +26,6 @@ class Handler(http.server.BaseHTTPRequestHandler):
     def do_POST(self):
         request = ET.fromstring(self.rfile.read(int(self.headers['Content-Length'])))
         inscode = next(element.text for element in request.iter() if element.tag.endswith('}InsCode'))
-        db = sqlite3.connect(':memory:')
-        db.executescript(SQL)
         rows = db.execute('select ' + ','.join(COLUMNS) + ' from bestlimits where InsCode = ? order by number', (inscode,)).fetchall()
         answer = ('<?xml version="1.0" encoding="utf-8"?><soap:Envelope xmlns:soap="http://schemas.xmlsoap.org/soap/envelope/"><soap:Body>'
                   '<BestLimitOneInsResponse xmlns="http://tsetmc.com/"><BestLimitOneInsResult>' + dataset(rows) +
@@ -39,4 +38,4 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
 
 if __name__ == '__main__':
-    http.server.ThreadingHTTPServer(('127.0.0.1', 8080), Handler).serve_forever()
+    http.server.HTTPServer(('127.0.0.1', 8080), Handler).serve_forever()
