@@ -24,8 +24,8 @@ namespace calnorex
         {
             string str = "";
             string str3 = "";
-            // str1 is expected as yyyyMMdd. It is rearranged to MM/dd/yyyy, so the
-            // Convert.ToDateTime parse below depends on the current culture's date order.
+            // str1 is expected as yyyyMMdd. It is rearranged to MM/dd/yyyy, which the
+            // Convert.ToDateTime parse below reads with the invariant culture's date order.
             str = str1[4] + str1[5].ToString() + "/" + str1[6] + str1[7].ToString() + "/" + str1[0] + str1[1].ToString() + str1[2].ToString() + str1[3].ToString();
             if (str2.Length == 6)
             {
@@ -44,7 +44,7 @@ namespace calnorex
                 }
             }
             str = str + str3;
-            DateTime date = Convert.ToDateTime(str);
+            DateTime date = Convert.ToDateTime(str, CultureInfo.InvariantCulture);
             PersianCalendar calendar = new PersianCalendar();
             int year = calendar.GetYear(date);
             int month = calendar.GetMonth(date);

@@ -49,12 +49,14 @@ namespace calnorex.tests
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
-        // Starts price.exe as the README does, in a folder of its own whose watchlist names the symbol.
-        private Process start(string symbol)
+        // Starts price.exe as the README does, in a folder of its own whose watchlist names the symbol,
+        // under the given locale.
+        private Process start(string symbol, string locale = "C.UTF-8")
         {
             this.watch(symbol);
             ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(StandIns.Root, "src", "bin", "Debug", "net48", "price.exe")) { WorkingDirectory = this.folder, UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["LC_ALL"] = locale;
             return Process.Start(info);
         }
 
@@ -86,10 +88,13 @@ namespace calnorex.tests
             throw new TimeoutException("no info.txt for " + symbol);
         }
 
-        [Fact]
-        public void WritesTheInstrumentAndItsBestLimits()
+        // en_GB reads a short date day before month; the trade date must not depend on it.
+        [Theory]
+        [InlineData("C.UTF-8")]
+        [InlineData("en_GB.UTF-8")]
+        public void WritesTheInstrumentAndItsBestLimits(string locale)
         {
-            Process process = this.start("فولاد");
+            Process process = this.start("فولاد", locale);
             try
             {
                 string[][] files = this.files("فولاد");
