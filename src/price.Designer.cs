@@ -23,11 +23,11 @@ namespace calnorex
             this.timer1 = new Timer(this.components);
             base.SuspendLayout();
             this.timer1.Enabled = true;
-            this.timer1.Interval = 0x5dc;
+            this.timer1.Interval = 1500;
             this.timer1.Tick += new EventHandler(this.timer1_Tick);
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x59, 0x16);
+            base.ClientSize = new Size(89, 22);
             base.FormBorderStyle = FormBorderStyle.FixedSingle;
             base.Icon = (Icon) manager.GetObject("$this.Icon");
             base.MaximizeBox = false;
