@@ -20,38 +20,38 @@ namespace calnorex
             this.InitializeComponent();
         }
 
-        private string milad(string str1, string str2)
+        private string milad(string deven, string heven)
         {
-            string str = "";
-            string str3 = "";
-            // str1 is expected as yyyyMMdd. It is rearranged to MM/dd/yyyy, which the
+            string gregorian = "";
+            string time = "";
+            // deven is expected as yyyyMMdd. It is rearranged to MM/dd/yyyy, which the
             // Convert.ToDateTime parse below reads with the invariant culture's date order.
-            str = str1[4] + str1[5].ToString() + "/" + str1[6] + str1[7].ToString() + "/" + str1[0] + str1[1].ToString() + str1[2].ToString() + str1[3].ToString();
-            if (str2.Length == 6)
+            gregorian = deven[4] + deven[5].ToString() + "/" + deven[6] + deven[7].ToString() + "/" + deven[0] + deven[1].ToString() + deven[2].ToString() + deven[3].ToString();
+            if (heven.Length == 6)
             {
-                str3 = " " + str2[0] + str2[1].ToString() + ":" + str2[2] + str2[3].ToString() + ":" + str2[4] + str2[5].ToString();
+                time = " " + heven[0] + heven[1].ToString() + ":" + heven[2] + heven[3].ToString() + ":" + heven[4] + heven[5].ToString();
             }
             else
             {
                 // A five-digit time has lost its leading zero, so 93015 becomes 9:30:15.
-                if (str2.Length == 5)
+                if (heven.Length == 5)
                 {
-                    str3 = " " + str2[0] + ":" + str2[1] + str2[2].ToString() + ":" + str2[3] + str2[4].ToString();
+                    time = " " + heven[0] + ":" + heven[1] + heven[2].ToString() + ":" + heven[3] + heven[4].ToString();
                 }
                 else
                 {
-                    str3 = " 00:00:00";
+                    time = " 00:00:00";
                 }
             }
-            str = str + str3;
-            DateTime date = Convert.ToDateTime(str, CultureInfo.InvariantCulture);
+            gregorian = gregorian + time;
+            DateTime date = Convert.ToDateTime(gregorian, CultureInfo.InvariantCulture);
             PersianCalendar calendar = new PersianCalendar();
             int year = calendar.GetYear(date);
             int month = calendar.GetMonth(date);
             int day = calendar.GetDayOfMonth(date);
             // Returns the Persian calendar date followed by the time part, which still carries its
             // leading space.
-            return (year + "/" + month + "/" + day + "  " + str3);
+            return year + "/" + month + "/" + day + "  " + time;
         }
 
         private bool killprocess(string name)
