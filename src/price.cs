@@ -125,47 +125,46 @@ namespace calnorex
             string researchcode = "";
             DAL dal = new DAL();
             DataSet set = new DataSet();
-            DataSet set2 = new DataSet();
-            string str3 = "0";
-            string str4 = "0";
-            string str5 = "0";
-            string str6 = "0";
-            string str7 = "0";
-            string str8 = "0";
-            string str9 = "0";
-            string str10 = "0";
-            string str11 = "0";
-            string str12 = "0";
-            string str13 = "0";
-            string str14 = "0";
-            string str15 = "0";
+            string closingprice = "0";
+            string volume = "0";
+            string yesterdayprice = "0";
+            string lastprice = "0";
+            string tradedate = "0";
+            string volumeagain = "0";
+            string basevolume = "0";
+            string buynvolume = "0";
+            string buyivolume = "0";
+            string sellnvolume = "0";
+            string sellivolume = "0";
+            string pricemin = "0";
+            string pricemax = "0";
             // The timer is stopped for the whole fetch so a slow database or web service call
             // cannot let ticks pile up; it is restarted at the end whatever fails, since every
             // step swallows its own exceptions.
             this.timer1.Stop();
-            string str16 = "";
-            string str17 = "";
+            string symbol = "";
+            string baseprice = "";
             try
             {
                 this.Text = "";
                 // This timestamp is read but never used further on.
                 DateTime lastWriteTime = File.GetLastWriteTime(".\\\\soft\\\\watchlist.txt");
-                str16 = this.readfile(".\\soft\\watchlist.txt");
-                researchcode = dal.querycode(str16, "DB_PASSWORD_PLACEHOLDER");
+                symbol = this.readfile(".\\soft\\watchlist.txt");
+                researchcode = dal.querycode(symbol, "DB_PASSWORD_PLACEHOLDER");
                 set = dal.Queryuser("select top 1 LVal18AFC,PClosing,QTotTran5J,PriceYesterday,PDrCotVal,[DEven],QTotTran5J,HEven,PriceMin,PriceMax from tradelastday where Inscode='" + this.sqltext(researchcode) + "' order by [Inscode] desc", "DB_PASSWORD_PLACEHOLDER");
-                str3 = set.Tables[0].Rows[0]["PClosing"].ToString();
+                closingprice = set.Tables[0].Rows[0]["PClosing"].ToString();
                 // Rounds the closing price to a whole number; a non-numeric value throws here and
                 // skips the rest of this block.
-                str3 = Math.Round(Convert.ToDouble(str3)).ToString();
-                str4 = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
-                str5 = set.Tables[0].Rows[0]["PriceYesterday"].ToString();
-                str6 = set.Tables[0].Rows[0]["PDrCotVal"].ToString();
+                closingprice = Math.Round(Convert.ToDouble(closingprice)).ToString();
+                volume = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
+                yesterdayprice = set.Tables[0].Rows[0]["PriceYesterday"].ToString();
+                lastprice = set.Tables[0].Rows[0]["PDrCotVal"].ToString();
                 // DEven is the trade date and HEven the trade time, combined by milad into a
                 // Persian date.
-                str7 = this.milad(set.Tables[0].Rows[0]["DEven"].ToString(), set.Tables[0].Rows[0]["Heven"].ToString());
-                str8 = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
-                str14 = set.Tables[0].Rows[0]["PriceMin"].ToString();
-                str15 = set.Tables[0].Rows[0]["PriceMax"].ToString();
+                tradedate = this.milad(set.Tables[0].Rows[0]["DEven"].ToString(), set.Tables[0].Rows[0]["Heven"].ToString());
+                volumeagain = set.Tables[0].Rows[0]["QTotTran5J"].ToString();
+                pricemin = set.Tables[0].Rows[0]["PriceMin"].ToString();
+                pricemax = set.Tables[0].Rows[0]["PriceMax"].ToString();
                 set.Clear();
             }
             catch (Exception)
@@ -174,10 +173,10 @@ namespace calnorex
             try
             {
                 set = dal.Queryuser("select top 1 buy_counti,buy_countn,buy_i_volume,buy_n_volume,sell_counti,sell_countn,sell_i_volume,sell_n_volume from buysellnamad where inscode='" + this.sqltext(researchcode) + "' ", "DB_PASSWORD_PLACEHOLDER");
-                str10 = set.Tables[0].Rows[0]["buy_n_volume"].ToString();
-                str12 = set.Tables[0].Rows[0]["sell_n_volume"].ToString();
-                str11 = set.Tables[0].Rows[0]["buy_i_volume"].ToString();
-                str13 = set.Tables[0].Rows[0]["sell_i_volume"].ToString();
+                buynvolume = set.Tables[0].Rows[0]["buy_n_volume"].ToString();
+                sellnvolume = set.Tables[0].Rows[0]["sell_n_volume"].ToString();
+                buyivolume = set.Tables[0].Rows[0]["buy_i_volume"].ToString();
+                sellivolume = set.Tables[0].Rows[0]["sell_i_volume"].ToString();
             }
             catch (Exception)
             {
@@ -188,7 +187,7 @@ namespace calnorex
                 try
                 {
                     set = dal.Queryuser("select  BaseVol,PSaiSMinOkValMdv,PSaiSMaxOkValMdv,lval30 from infonamad where inscode='" + this.sqltext(researchcode) + "' ", "DB_PASSWORD_PLACEHOLDER");
-                    str9 = set.Tables[0].Rows[0]["BaseVol"].ToString();
+                    basevolume = set.Tables[0].Rows[0]["BaseVol"].ToString();
                 }
                 catch (Exception)
                 {
@@ -196,19 +195,19 @@ namespace calnorex
                 set.Clear();
                 // Yesterday's price becomes the base for both percentages below. It is only copied
                 // here, so it stays empty if this block throws first.
-                str17 = str5;
+                baseprice = yesterdayprice;
             }
             catch (Exception)
             {
             }
-            double num = 0.0;
-            double num2 = 0.0;
+            double closingpercent = 0.0;
+            double lastpercent = 0.0;
             try
             {
-                num2 = ((Convert.ToDouble(str6) / Convert.ToDouble(str17)) - 1.0) * 100.0;
-                num2 = Math.Round(num2, 2);
-                num = ((Convert.ToDouble(str3) / Convert.ToDouble(str17)) - 1.0) * 100.0;
-                num = Math.Round(num, 2);
+                lastpercent = ((Convert.ToDouble(lastprice) / Convert.ToDouble(baseprice)) - 1.0) * 100.0;
+                lastpercent = Math.Round(lastpercent, 2);
+                closingpercent = ((Convert.ToDouble(closingprice) / Convert.ToDouble(baseprice)) - 1.0) * 100.0;
+                closingpercent = Math.Round(closingpercent, 2);
             }
             catch (Exception)
             {
@@ -216,29 +215,29 @@ namespace calnorex
             try
             {
                 set.Clear();
-                TsePublicV2 v = new TsePublicV2();
+                TsePublicV2 service = new TsePublicV2();
                 // The instrument code must parse as a 64-bit integer; an empty or non-numeric code
                 // throws, and then neither file is written this tick.
-                DataSet set3 = v.BestLimitOneIns("TSE_USERNAME_PLACEHOLDER", "TSE_PASSWORD_PLACEHOLDER", Convert.ToInt64(researchcode));
-                string str19 = "";
-                for (int i = 0; i < set3.Tables[0].Rows.Count; i++)
+                DataSet limitset = service.BestLimitOneIns("TSE_USERNAME_PLACEHOLDER", "TSE_PASSWORD_PLACEHOLDER", Convert.ToInt64(researchcode));
+                string bestlimits = "";
+                for (int i = 0; i < limitset.Tables[0].Rows.Count; i++)
                 {
                     // Each row adds six fields, buyer count, volume and price then seller count,
                     // volume and price, each ending with a comma.
-                    str19 = str19 + set3.Tables[0].Rows[i]["ZOrdMeDem"].ToString() + ",";
-                    str19 = str19 + set3.Tables[0].Rows[i]["QTitMeDem"].ToString() + ",";
-                    str19 = str19 + set3.Tables[0].Rows[i]["PMeDem"].ToString() + ",";
-                    str19 = str19 + set3.Tables[0].Rows[i]["ZOrdMeOf"].ToString() + ",";
-                    str19 = str19 + set3.Tables[0].Rows[i]["QTitMeOf"].ToString() + ",";
-                    str19 = str19 + set3.Tables[0].Rows[i]["PMeOf"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["ZOrdMeDem"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["QTitMeDem"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["PMeDem"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["ZOrdMeOf"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["QTitMeOf"].ToString() + ",";
+                    bestlimits = bestlimits + limitset.Tables[0].Rows[i]["PMeOf"].ToString() + ",";
                 }
-                this.Writelog(str19, "saf");
-                set3.Clear();
+                this.Writelog(bestlimits, "saf");
+                limitset.Clear();
                 // One comma-separated line, rewritten in full each tick: watched code, closing
                 // price, volume, yesterday's price, last price, date, volume again, the buyer and
                 // seller volumes, base volume, min, max, then the two percentages. Fields that
                 // failed to load stay "0" or empty.
-                this.Writelog(((((((((((((((str16 + "," + str3 + ",") + str4 + ",") + str17 + ",") + str6 + ",") + str7 + ",") + str8 + ",") + str10 + ",") + str12 + ",") + str11 + ",") + str13 + ",") + str9 + ",") + str14 + ",") + str15 + ",") + num2.ToString() + ",") + num.ToString(), "info");
+                this.Writelog(((((((((((((((symbol + "," + closingprice + ",") + volume + ",") + baseprice + ",") + lastprice + ",") + tradedate + ",") + volumeagain + ",") + buynvolume + ",") + sellnvolume + ",") + buyivolume + ",") + sellivolume + ",") + basevolume + ",") + pricemin + ",") + pricemax + ",") + lastpercent.ToString() + ",") + closingpercent.ToString(), "info");
             }
             catch (Exception)
             {
