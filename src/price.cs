@@ -237,7 +237,7 @@ namespace calnorex
                 // price, volume, yesterday's price, last price, date, volume again, the buyer and
                 // seller volumes, base volume, min, max, then the two percentages. Fields that
                 // failed to load stay "0" or empty.
-                this.Writelog(((((((((((((((symbol + "," + closingprice + ",") + volume + ",") + baseprice + ",") + lastprice + ",") + tradedate + ",") + volumeagain + ",") + buynvolume + ",") + sellnvolume + ",") + buyivolume + ",") + sellivolume + ",") + basevolume + ",") + pricemin + ",") + pricemax + ",") + lastpercent.ToString() + ",") + closingpercent.ToString(), "info");
+                this.Writelog(symbol + "," + closingprice + "," + volume + "," + baseprice + "," + lastprice + "," + tradedate + "," + volumeagain + "," + buynvolume + "," + sellnvolume + "," + buyivolume + "," + sellivolume + "," + basevolume + "," + pricemin + "," + pricemax + "," + lastpercent.ToString() + "," + closingpercent.ToString(), "info");
             }
             catch (Exception)
             {
